@@ -73,7 +73,8 @@ namespace Core.Mes.Common
         /// </summary>
         public TaskManager()
         {
-
+            taskMonitor.IsBackground = true;
+            taskMonitor.Start();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Core.Mes.Common.Tests
@@ -94,6 +95,32 @@ namespace Core.Mes.Common.Tests
             Assert.Equal(planEnd, task.PlanEndTime);
             Assert.Equal(count, TaskManager.Tasks.Count);
             File.Delete(path);
+        }
+
+        /// <summary>
+        /// Job 3: the monitor thread deletes the files of expired tasks and drops the tasks, a file
+        /// already gone included.
+        /// </summary>
+        [Fact]
+        public void Monitor_EndsExpiredTasks()
+        {
+            TaskManager manager = new TaskManager();
+            string present = Path.GetTempFileName();
+            string deleted = Path.GetTempFileName();
+            string[] ids = { Register(manager, present), Register(manager, deleted) };
+            foreach (string id in ids)
+            {
+                ((TaskInfo)TaskManager.Tasks[id]).SetKeepTime(TimeSpan.FromSeconds(1));
+            }
+            File.Delete(deleted);
+
+            DateTime deadline = DateTime.Now.AddSeconds(40);
+            while ((File.Exists(present) || ids.Any(TaskManager.Tasks.Contains)) && DateTime.Now < deadline)
+            {
+                Thread.Sleep(500);
+            }
+            Assert.False(File.Exists(present));
+            Assert.DoesNotContain(ids, TaskManager.Tasks.Contains);
         }
     }
 }
