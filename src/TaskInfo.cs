@@ -144,9 +144,9 @@ namespace Core.Mes.Common
             switch (taskType)
             {
                 case TaskType.SendFile:
-                    // Only an exact string is accepted as the file path; a null param throws here
-                    // instead of returning a message.
-                    if (param.GetType() != typeof(string)) // 参数为文件路径
+                    // Only a string is accepted as the file path; null or any other type returns a
+                    // message.
+                    if (!(param is string)) // 参数为文件路径
                     {
                         outmsg = "设置[文件发送]任务失败！，参数格式不正确！";
                         return result;

@@ -34,23 +34,27 @@ namespace Core.Mes.Common
             TaskInfo tinfo = null;
             bool isnew;
             // The ID is the creation time in ticks, so two calls in the same clock tick collide;
-            // the loop retries until a key not yet in Tasks is produced.
-            do
+            // the loop retries until a key not yet in Tasks is produced. The lock keeps the check
+            // and the Add together and lets one thread at a time write to Tasks.
+            lock (Tasks)
             {
-                tinfo = new TaskInfo();
-                isnew = Tasks.Contains(tinfo.UniqueID);
-            }
-            while (isnew);
+                do
+                {
+                    tinfo = new TaskInfo();
+                    isnew = Tasks.Contains(tinfo.UniqueID);
+                }
+                while (isnew);
 
-            // The job is registered only after validation succeeds, so a failed create leaves
-            // Tasks unchanged and returns TaskInfo's message.
-            bool rt = tinfo.CreateTask(taskType, param, out outmsg);
-            if (!rt)
-            {
-                return false;
+                // The job is registered only after validation succeeds, so a failed create leaves
+                // Tasks unchanged and returns TaskInfo's message.
+                bool rt = tinfo.CreateTask(taskType, param, out outmsg);
+                if (!rt)
+                {
+                    return false;
+                }
+                Tasks.Add(tinfo.UniqueID, tinfo);
+                return true;
             }
-            Tasks.Add(tinfo.UniqueID, tinfo);
-            return true;
         }
 
         /// <summary>
@@ -105,7 +109,10 @@ namespace Core.Mes.Common
                                 // again on every later sweep.
                                 if (tinfo.EndTask(out outmsg))
                                 {
-                                    Tasks.Remove(TaskID);
+                                    lock (Tasks)
+                                    {
+                                        Tasks.Remove(TaskID);
+                                    }
                                 }
                             }
                         }

@@ -40,12 +40,13 @@ namespace Core.Mes.Common.Tests
 
         /// <summary>
         /// Job 1: a missing file, a blank path or a parameter that is not a string is refused
-        /// with TaskInfo's message and leaves Tasks as it was.
+        /// (null included) with TaskInfo's message and leaves Tasks as it was.
         /// </summary>
         [Theory]
         [InlineData("no-such-file-of-core-mes-common.txt")]
         [InlineData("   ")]
         [InlineData(42)]
+        [InlineData(new object[] { null })]
         public void CreateTask_RefusesBadParameter(object param)
         {
             string expected;
@@ -57,6 +58,52 @@ namespace Core.Mes.Common.Tests
             Assert.NotEmpty(outmsg);
             Assert.Equal(expected, outmsg);
             Assert.Equal(count, TaskManager.Tasks.Count);
+        }
+
+        /// <summary>
+        /// Job 1: tasks created from two threads at once all stand in Tasks, each under its own ID.
+        /// </summary>
+        [Fact]
+        public void CreateTask_FromTwoThreads_RegistersEveryTask()
+        {
+            string path = Path.GetTempFileName();
+            TaskManager manager = new TaskManager();
+            ArrayList before = new ArrayList(TaskManager.Tasks.Keys);
+            Barrier start = new Barrier(2);
+            Exception error = null;
+            ThreadStart create = () =>
+            {
+                try
+                {
+                    string outmsg;
+                    start.SignalAndWait();
+                    for (int i = 0; i < 20000; i++)
+                    {
+                        Assert.True(manager.CreateTask(TaskType.SendFile, path, out outmsg));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            };
+            Thread first = new Thread(create);
+            Thread second = new Thread(create);
+            first.Start();
+            second.Start();
+            first.Join();
+            second.Join();
+
+            Assert.Null(error);
+            Assert.Equal(before.Count + 40000, TaskManager.Tasks.Count);
+            foreach (string key in new ArrayList(TaskManager.Tasks.Keys))
+            {
+                if (!before.Contains(key))
+                {
+                    TaskManager.Tasks.Remove(key);
+                }
+            }
+            File.Delete(path);
         }
 
         /// <summary>
