@@ -32,7 +32,7 @@ namespace Core.Mes.Common
             // message from TaskInfo.CreateTask overwrites this value.
             outmsg = "";
             TaskInfo tinfo = null;
-            bool isnew;
+            bool exists;
             // The ID is the creation time in ticks, so two calls in the same clock tick collide;
             // the loop retries until a key not yet in Tasks is produced. The lock keeps the check
             // and the Add together and lets one thread at a time write to Tasks.
@@ -41,14 +41,13 @@ namespace Core.Mes.Common
                 do
                 {
                     tinfo = new TaskInfo();
-                    isnew = Tasks.Contains(tinfo.UniqueID);
+                    exists = Tasks.Contains(tinfo.UniqueID);
                 }
-                while (isnew);
+                while (exists);
 
                 // The job is registered only after validation succeeds, so a failed create leaves
                 // Tasks unchanged and returns TaskInfo's message.
-                bool rt = tinfo.CreateTask(taskType, param, out outmsg);
-                if (!rt)
+                if (!tinfo.CreateTask(taskType, param, out outmsg))
                 {
                     return false;
                 }
