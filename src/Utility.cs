@@ -40,8 +40,7 @@ namespace Core.Mes.Common
             MemoryStream stream = new MemoryStream(buffer);
             Array.Resize<byte>(ref buffer, 0); 
             IFormatter formatter = new BinaryFormatter();
-            object resultbytes = formatter.Deserialize(stream);
-            DataSet ds = (DataSet)resultbytes;
+            DataSet ds = (DataSet)formatter.Deserialize(stream);
             stream.Close();  
             stream.Dispose();
             return ds;  
@@ -71,10 +70,10 @@ namespace Core.Mes.Common
         {
             MemoryStream stream = new MemoryStream(buffer);
             IFormatter formatter = new BinaryFormatter();
-            object resultbytes = formatter.Deserialize(stream);
+            object result = formatter.Deserialize(stream);
             stream.Close();
             stream.Dispose();
-            return resultbytes;
+            return result;
         }
         /// <summary>
         /// Serialize  Compress object to byte
@@ -101,10 +100,10 @@ namespace Core.Mes.Common
         {
             MemoryStream stream = new MemoryStream(Decompress(buffer));
             IFormatter formatter = new BinaryFormatter();
-            object resultbytes = formatter.Deserialize(stream);
+            object result = formatter.Deserialize(stream);
             stream.Close();
             stream.Dispose();
-            return resultbytes;
+            return result;
         } 
         public static byte[] CompressBytes(byte[] bytes)
         {
