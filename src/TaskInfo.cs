@@ -100,7 +100,7 @@ namespace Core.Mes.Common
             if (String.IsNullOrEmpty(_ID))
                 return;
 
-            _id = _ID.ToString();
+            _id = _ID;
         }
 
         /// <summary>
