@@ -96,11 +96,14 @@ namespace Core.Mes.Common.Tests
 
             Assert.Null(error);
             Assert.Equal(before.Count + 40000, TaskManager.Tasks.Count);
-            foreach (string key in new ArrayList(TaskManager.Tasks.Keys))
+            lock (TaskManager.Tasks)
             {
-                if (!before.Contains(key))
+                foreach (string key in new ArrayList(TaskManager.Tasks.Keys))
                 {
-                    TaskManager.Tasks.Remove(key);
+                    if (!before.Contains(key))
+                    {
+                        TaskManager.Tasks.Remove(key);
+                    }
                 }
             }
             File.Delete(path);
